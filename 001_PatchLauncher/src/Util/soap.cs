@@ -1,0 +1,109 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Timers;
+
+namespace Patch_Launcher.Util {
+	public static class Soap {
+
+		private static Uri _webServiceUri = new Uri("http://patches.example:8080/launcher/PatchService?WSDL");
+		private static string _soapEnvelope = "<soapenv:Envelope xmlns:pat=\"http://patch.service.example/\" xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\"><soapenv:Header/><soapenv:Body>{0}</soapenv:Body></soapenv:Envelope>";
+
+		public static void Download(string fileName, double fileSize, Action<int, object> completed, Action<double, string, string, string> progress) {
+			var header = "<pat:downloadFile>";
+			header += String.Format("<fileName>{0}</fileName>", fileName);
+			header += "</pat:downloadFile>";
+			var text = String.Format(_soapEnvelope, header);
+
+			var updateDownloadProgress = false;
+			var stopWatch = new Stopwatch();
+			var fileSizeStr = (fileSize / 1024d / 1024d).ToString("0.00");
+			var speedBytesAverage = new global::System.Collections.Generic.List<double>();
+			var timer = new Timer(1000);
+			timer.Elapsed += (s, @as) => updateDownloadProgress = true;
+
+			var webClient = new WebClient();
+			webClient.Headers["Content-Type"] = "text/xml;charset=utf-8";
+			webClient.Headers["SOAPAction"] = "";
+			webClient.UploadStringCompleted += (sender, args) => {
+				if (args.Cancelled || args.Error != null) {
+					dynamic msgBox = new global::System.Dynamic.ExpandoObject();
+					msgBox.textHeader = Texts.Soap.ErrorWhileDownloadFile;
+					msgBox.text1 = args.Error.Message;
+					msgBox.text2 = args.Error.InnerException?.Message;
+					msgBox.text3 = Texts.Global.TryAgainKeepErrorDownloadInstall;
+					completed(1, msgBox);
+				} else {
+					try {
+						var fileBytesPosStart = args.Result.IndexOf("<fileBytes>");
+						var fileBytesPosEnd = args.Result.LastIndexOf("</fileBytes>");
+						if (fileBytesPosStart == -1 || fileBytesPosEnd == -1)
+							throw new FormatException("Invalid SOAP response.");
+						fileBytesPosStart += "<fileBytes>".Length;
+						global::System.IO.Stream fileBytes = new global::System.IO.MemoryStream(Convert.FromBase64String(args.Result.Substring(fileBytesPosStart, fileBytesPosEnd - fileBytesPosStart)));
+						completed(0, fileBytes);
+
+					} catch (Exception e) {
+						dynamic msgBox = new global::System.Dynamic.ExpandoObject();
+						if (e is FormatException || e is ArgumentNullException) {
+							msgBox.textHeader = Texts.Soap.DownloadCorrupted;
+							msgBox.text1 = Texts.Soap.DownloadCorruptedExplanation;
+							msgBox.text2 = null;
+						} else if (e is IOException || e is UnauthorizedAccessException) {
+							msgBox.textHeader = Texts.Soap.DownloadCantWrite;
+							msgBox.text1 = Texts.Soap.DownloadCantWriteExplanation;
+							msgBox.text2 = null;
+						} else {
+							msgBox.textHeader = Texts.Global.UnknownErrorOccurred;
+							msgBox.text1 = e.Message;
+							msgBox.text2 = e.InnerException?.Message;
+						}
+						msgBox.text3 = Texts.Global.TryAgainKeepErrorDownloadInstall;
+						completed(1, msgBox);
+					}
+				}
+			};
+			webClient.UploadProgressChanged += (sender, args) => {
+				if (!updateDownloadProgress) return;
+				updateDownloadProgress = false;
+				var percentage = args.BytesReceived / fileSize * 100;
+				var speedBytes = args.BytesReceived / stopWatch.Elapsed.TotalSeconds;
+				speedBytesAverage.Add(speedBytes);
+				speedBytes = speedBytesAverage.Skip(speedBytesAverage.Count - 10).Average();
+				var speed = (speedBytes >= Math.Pow(1024, 2)) ? String.Format("{0} MB/s", (speedBytes / 1024 / 1024).ToString("0.00")) : String.Format("{0} KB/s", (speedBytes / 1024).ToString("0.00"));
+				var text1 = String.Format("{0} / {1} MB", (args.BytesReceived / 1024d / 1024d).ToString("0.00"), fileSizeStr);
+				var text2 = "";
+				var secondsleft = (fileSize - args.BytesReceived) / speedBytes;
+				if (!Double.IsNaN(secondsleft) && !Double.IsInfinity(secondsleft)) {
+					var timeLeft = TimeSpan.FromSeconds(secondsleft);
+					if (percentage < 100) {
+						if (timeLeft.Hours > 1) text2 += String.Format("{0} {1}, ", timeLeft.Hours.ToString("00"), Texts.Soap.Hours);
+						else if (timeLeft.Hours == 1) text2 += String.Format("{0} {1}, ", timeLeft.Hours.ToString("00"), Texts.Soap.Hour);
+						if (timeLeft.Minutes > 1) text2 += String.Format("{0} {1}", timeLeft.Minutes.ToString("00"), Texts.Soap.Minutes);
+						else if (timeLeft.Minutes == 1) text2 += String.Format("{0} {1}", timeLeft.Minutes.ToString("00"), Texts.Soap.Minute);
+						if ((timeLeft.Seconds != 0 && timeLeft.Hours == 0) || timeLeft.Minutes == 0) {
+							if (timeLeft.Minutes > 0)
+								text2 = text2 + ", ";
+							if (timeLeft.Seconds > 1)
+								text2 = text2 + String.Format("{0} {1}", timeLeft.Seconds.ToString("00"), Texts.Soap.Seconds);
+							else
+								text2 = text2 + String.Format("{0} {1}", timeLeft.Seconds.ToString("00"), Texts.Soap.Second);
+						}
+					} else {
+						text2 = Texts.Soap.Finished;
+						stopWatch.Stop();
+						timer.Stop();
+					}
+				} else {
+					text2 = String.Format("{0}..", Texts.Soap.Estimating);
+				}
+				progress(percentage, speed, text1, text2);
+			};
+			stopWatch.Start();
+			timer.Start();
+			webClient.UploadStringAsync(_webServiceUri, "POST", text);
+		}
+	}
+}
