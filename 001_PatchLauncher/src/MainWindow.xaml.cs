@@ -550,7 +550,7 @@ namespace Patch_Launcher {
                     webService.Request.ReleaseType = _releaseType;
                     webService.DoRequest();
                     this.Dispatcher.BeginInvoke((Action)(() => {
-                      if(webService.Response.Version == null) {
+                      if(webService.Response?.Version == null) {
                         this.SecondButton.IsEnabled = true;
                         this.SecondButton.Content = Texts.Global.TryAgain;
                         MessageBox.Show(String.Format("{0}\n\n", Texts.Global.ServerCannotReached) +
@@ -964,7 +964,7 @@ namespace Patch_Launcher {
               webService.Request.ReleaseType = _releaseType;
               webService.DoRequest();
               this.Dispatcher.BeginInvoke((Action)(() => {
-                if(webService.Response.Version == null) {
+                if(webService.Response?.Version == null) {
                   this.SecondButton.IsEnabled = true;
                   this.SecondButton.Content = Texts.Global.TryAgain;
                   MessageBox.Show(String.Format("{0}\n\n", Texts.Global.ServerCannotReached) +
@@ -1108,7 +1108,7 @@ namespace Patch_Launcher {
           webService.Request.ReleaseType = _releaseType;
           webService.DoRequest();
           this.Dispatcher.BeginInvoke((Action)(() => {
-            if(webService.Response.Version == null) {
+            if(webService.Response?.Version == null) {
               this.SecondButton.IsEnabled = true;
               this.SecondButton.Content = Texts.Global.TryAgain;
               MessageBox.Show(String.Format("{0}\n\n", Texts.Global.ServerCannotReached) +

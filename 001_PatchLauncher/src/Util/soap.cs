@@ -8,10 +8,11 @@ using System.Timers;
 namespace Patch_Launcher.Util {
 	public static class Soap {
 
-		private static Uri _webServiceUri = new Uri("http://patches.example:8080/launcher/PatchService?WSDL");
-		private static string _soapEnvelope = "<soapenv:Envelope xmlns:pat=\"http://patch.service.example/\" xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\"><soapenv:Header/><soapenv:Body>{0}</soapenv:Body></soapenv:Envelope>";
+		// The patch service address: the setting PATCH_SERVICE_URL where it is set, read at each request.
+		internal static Uri _webServiceUri => new Uri(Environment.GetEnvironmentVariable("PATCH_SERVICE_URL") ?? "http://patches.example:8080/launcher/PatchService?WSDL");
+		internal static string _soapEnvelope = "<soapenv:Envelope xmlns:pat=\"http://patch.service.example/\" xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\"><soapenv:Header/><soapenv:Body>{0}</soapenv:Body></soapenv:Envelope>";
 
-		public static void Download(string fileName, double fileSize, Action<int, object> completed, Action<double, string, string, string> progress) {
+		public static void Download(string fileName, double fileSize, Action<int, dynamic> completed, Action<double, string, string, string> progress) {
 			var header = "<pat:downloadFile>";
 			header += String.Format("<fileName>{0}</fileName>", fileName);
 			header += "</pat:downloadFile>";
