@@ -305,8 +305,9 @@ namespace Patch_Launcher {
           } catch { }
         }
 
+        Zip zip = null;
         try {
-          var zip = Zip.Open(stream, FileAccess.Read);
+          zip = Zip.Open(stream, FileAccess.Read);
           var list = zip.ReadCentralDir();
           var max = list.Count;
           var i = 0d;
@@ -340,6 +341,7 @@ namespace Patch_Launcher {
             this.Close();
           }));
         } catch {
+          zip?.Close();
           this.Dispatcher.BeginInvoke((Action)(() => {
             this.ShowGenericWindow();
             this.GenericTextHeader.Text = Texts.Global.UnknownErrorOccurred;
@@ -597,8 +599,17 @@ namespace Patch_Launcher {
       this._secondButtonClick = () => {
         try {
           File.Move(defaultPath, gameRangerEnabled ? bramemexPath : rePath);
-          File.Move(gameRangerEnabled ? rePath : bramemexPath, defaultPath);
-        } catch { }
+          try {
+            File.Move(gameRangerEnabled ? rePath : bramemexPath, defaultPath);
+          } catch {
+            File.Move(gameRangerEnabled ? bramemexPath : rePath, defaultPath);
+            throw;
+          }
+        } catch(Exception e) {
+          MessageBox.Show(String.Format("{0}\n\n{1}", Texts.Global.UnknownErrorOccurred, e.Message),
+            Texts.Global.LauncherTitle, MessageBoxButton.OK, MessageBoxImage.Asterisk);
+          return;
+        }
         this.ShowGrid(this.ToolGrid);
         this.ToolTitle.Text = Texts.Main.GameRanger_Support;
         this.ToolText.Text = string.Format(Texts.Main.GameRanger_Success,
@@ -1068,10 +1079,7 @@ namespace Patch_Launcher {
         if(!Directory.Exists(directory3))
           Directory.CreateDirectory(directory3);
         if(!Directory.Exists(directoryf))
-          Directory.CreateDirectory(directoryf);
-
-        NativeMethods.CreateSymbolicLink(directoryf, directory3, SYMBOLIC_LINK_FLAG_DIRECTORY);
-        NativeMethods.CreateSymbolicLink(directory3, directoryf, SYMBOLIC_LINK_FLAG_DIRECTORY);
+          NativeMethods.CreateSymbolicLink(directoryf, directory3, SYMBOLIC_LINK_FLAG_DIRECTORY);
       } catch { }
     }
 

@@ -2,12 +2,13 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 
 namespace patch_update
 {
     /// <summary>
-    /// Swaps in a downloaded launcher: stops the running copy, deletes the old file, renames the
+    /// Swaps in a downloaded launcher: stops the running copies, deletes the old file, renames the
     /// new one, then relaunches it with this process's arguments.
     /// </summary>
     class Program
@@ -20,10 +21,8 @@ namespace patch_update
             _launcherPath = "BRAMEMEXPatchLauncher.exe";
             _newLauncherPath = "NEW_BRAMEMEXPatchLauncher.exe";
             
-            // Only the first matching process is stopped; a second running copy would keep the
-            // file locked and the delete loop below would spin.
-            Process targetProcess = Process.GetProcessesByName("BRAMEMEXPatchLauncher").FirstOrDefault();
-            if (targetProcess != null)
+            // Every running copy is stopped, so that none keeps the file locked.
+            foreach (Process targetProcess in Process.GetProcessesByName("BRAMEMEXPatchLauncher"))
             {
                 try
                 {
@@ -40,9 +39,9 @@ namespace patch_update
         {
             try
             {
-                // Retries every 100 ms until the old file is gone, because a killed process can
-                // hold the file briefly; this has no timeout.
-                while (File.Exists(_launcherPath))
+                // Retries every 100 ms for up to 10 seconds until the old file is gone, because a killed
+                // process can hold the file briefly; past that, the move below fails and says why.
+                for (int tries = 0; File.Exists(_launcherPath) && tries < 100; tries++)
                 {
                     try
                     {
@@ -62,9 +61,10 @@ namespace patch_update
                     Thread.Sleep(100);
                 }
                 
-                // Arguments are rejoined with spaces and no quoting, so an argument containing a
-                // space arrives split.
-                string[] commands = Environment.GetCommandLineArgs().Skip(1).ToArray();
+                // Each argument is quoted, doubling the backslashes before a quote or the end, so that
+                // an argument containing a space arrives whole.
+                string[] commands = Environment.GetCommandLineArgs().Skip(1)
+                    .Select(command => "\"" + Regex.Replace(Regex.Replace(command, @"(\\*)""", "$1$1\\\""), @"(\\+)$", "$1$1") + "\"").ToArray();
                 Process newProcess = new Process
                 {
                     StartInfo =
@@ -76,13 +76,13 @@ namespace patch_update
                     }
                 };
                 
-                try
-                {
-                    newProcess.Start();
-                }
-                catch { }
+                newProcess.Start();
             }
-            catch { }
+            catch (Exception e)
+            {
+                Console.Error.WriteLine(e.Message);
+                Environment.ExitCode = 1;
+            }
         }
     }
 }

@@ -29,6 +29,8 @@ namespace Patch_Launcher.Util {
 			webClient.Headers["Content-Type"] = "text/xml;charset=utf-8";
 			webClient.Headers["SOAPAction"] = "";
 			webClient.UploadStringCompleted += (sender, args) => {
+				timer.Dispose();
+				webClient.Dispose();
 				if (args.Cancelled || args.Error != null) {
 					dynamic msgBox = new global::System.Dynamic.ExpandoObject();
 					msgBox.textHeader = Texts.Soap.ErrorWhileDownloadFile;

@@ -13,7 +13,7 @@ namespace Patch_Launcher.Util {
 		}
 
 		public static Zip Open(Stream stream, FileAccess access) {
-			return new Zip { _archive = new ZipArchive(stream, access == FileAccess.Read ? ZipArchiveMode.Read : ZipArchiveMode.Update) };
+			return new Zip { _archive = new ZipArchive(stream, access == FileAccess.Read ? ZipArchiveMode.Read : ZipArchiveMode.Update, true) };
 		}
 
 		public List<ZipFileEntry> ReadCentralDir() {
