@@ -21,13 +21,13 @@ namespace Patch_Launcher.WebServices {
       var operation = LowerCamelCase(this.GetType().Name);
       var fields = typeof(TRequest).GetProperties().Select(property => String.Format("<{0}>{1}</{0}>",
         LowerCamelCase(property.Name), SecurityElement.Escape((string) property.GetValue(this.Request))));
-      var text = String.Format(Soap._soapEnvelope, String.Format("<pat:{0}>{1}</pat:{0}>", operation, String.Concat(fields)));
+      var envelope = String.Format(Soap._soapEnvelope, String.Format("<pat:{0}>{1}</pat:{0}>", operation, String.Concat(fields)));
 
       try {
         using(var webClient = new WebClient()) {
           webClient.Headers["Content-Type"] = "text/xml;charset=utf-8";
           webClient.Headers["SOAPAction"] = "";
-          var answer = XDocument.Parse(webClient.UploadString(Soap._webServiceUri, "POST", text));
+          var answer = XDocument.Parse(webClient.UploadString(Soap._webServiceUri, "POST", envelope));
           var result = answer.Descendants("return", StringComparison.Ordinal).FirstOrDefault();
           var response = new TResponse();
           foreach(var property in typeof(TResponse).GetProperties()) {

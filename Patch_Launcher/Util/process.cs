@@ -25,7 +25,7 @@ namespace Patch_Launcher.Util {
 		}
 
 		public static bool Start(string fileName, string arguments, Action<int> onClosed, string workingDirectory) {
-			var process = new global::System.Diagnostics.Process {
+			var process = new System.Diagnostics.Process {
 				StartInfo = {
 					WorkingDirectory = workingDirectory,
 					UseShellExecute = true,
@@ -36,7 +36,7 @@ namespace Patch_Launcher.Util {
 				EnableRaisingEvents = onClosed != null
 			};
 			try {
-				if (onClosed != null) process.Exited += (s, @as) => System.Windows.Application.Current.Dispatcher.BeginInvoke(onClosed, process.ExitCode);
+				if (onClosed != null) process.Exited += (s, e) => System.Windows.Application.Current.Dispatcher.BeginInvoke(onClosed, process.ExitCode);
 				process.Start();
 			} catch {
 				return false;
@@ -46,27 +46,27 @@ namespace Patch_Launcher.Util {
 
 		public static bool Running(string name) {
 
-			global::System.Diagnostics.Process process;
+			System.Diagnostics.Process process;
 			return Running(name, null, out process);
 		}
 
 		public static bool Running(string name, Action callback) {
 
-			global::System.Diagnostics.Process process;
+			System.Diagnostics.Process process;
 			return Running(name, callback, out process);
 		}
 
-		public static bool Running(string name, out global::System.Diagnostics.Process process) {
+		public static bool Running(string name, out System.Diagnostics.Process process) {
 
 			return Running(name, null, out process);
 		}
 
-		public static bool Running(string name, Action callback, out global::System.Diagnostics.Process process) {
-			process = global::System.Diagnostics.Process.GetProcessesByName(name).FirstOrDefault();
+		public static bool Running(string name, Action callback, out System.Diagnostics.Process process) {
+			process = System.Diagnostics.Process.GetProcessesByName(name).FirstOrDefault();
 			if (process == null) return false;
 			if (callback == null) return true;
 			process.EnableRaisingEvents = true;
-			process.Exited += (s, @as) => System.Windows.Application.Current.Dispatcher.BeginInvoke(callback);
+			process.Exited += (s, e) => System.Windows.Application.Current.Dispatcher.BeginInvoke(callback);
 			return true;
 		}
 	}

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
+using System.Dynamic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -13,17 +15,17 @@ namespace Patch_Launcher.Util {
 		internal static string _soapEnvelope = "<soapenv:Envelope xmlns:pat=\"http://patch.service.example/\" xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\"><soapenv:Header/><soapenv:Body>{0}</soapenv:Body></soapenv:Envelope>";
 
 		public static void Download(string fileName, double fileSize, Action<int, dynamic> completed, Action<double, string, string, string> progress) {
-			var header = "<pat:downloadFile>";
-			header += String.Format("<fileName>{0}</fileName>", fileName);
-			header += "</pat:downloadFile>";
-			var text = String.Format(_soapEnvelope, header);
+			var body = "<pat:downloadFile>";
+			body += String.Format("<fileName>{0}</fileName>", fileName);
+			body += "</pat:downloadFile>";
+			var envelope = String.Format(_soapEnvelope, body);
 
 			var updateDownloadProgress = false;
 			var stopWatch = new Stopwatch();
 			var fileSizeStr = (fileSize / 1024d / 1024d).ToString("0.00");
-			var speedBytesAverage = new global::System.Collections.Generic.List<double>();
+			var speedBytesAverage = new List<double>();
 			var timer = new Timer(1000);
-			timer.Elapsed += (s, @as) => updateDownloadProgress = true;
+			timer.Elapsed += (s, e) => updateDownloadProgress = true;
 
 			var webClient = new WebClient();
 			webClient.Headers["Content-Type"] = "text/xml;charset=utf-8";
@@ -32,7 +34,7 @@ namespace Patch_Launcher.Util {
 				timer.Dispose();
 				webClient.Dispose();
 				if (args.Cancelled || args.Error != null) {
-					dynamic msgBox = new global::System.Dynamic.ExpandoObject();
+					dynamic msgBox = new ExpandoObject();
 					msgBox.textHeader = Texts.Soap.ErrorWhileDownloadFile;
 					msgBox.text1 = args.Error.Message;
 					msgBox.text2 = args.Error.InnerException?.Message;
@@ -45,11 +47,10 @@ namespace Patch_Launcher.Util {
 						if (fileBytesPosStart == -1 || fileBytesPosEnd == -1)
 							throw new FormatException("Invalid SOAP response.");
 						fileBytesPosStart += "<fileBytes>".Length;
-						global::System.IO.Stream fileBytes = new global::System.IO.MemoryStream(Convert.FromBase64String(args.Result.Substring(fileBytesPosStart, fileBytesPosEnd - fileBytesPosStart)));
-						completed(0, fileBytes);
+						completed(0, new MemoryStream(Convert.FromBase64String(args.Result.Substring(fileBytesPosStart, fileBytesPosEnd - fileBytesPosStart))));
 
 					} catch (Exception e) {
-						dynamic msgBox = new global::System.Dynamic.ExpandoObject();
+						dynamic msgBox = new ExpandoObject();
 						if (e is FormatException || e is ArgumentNullException) {
 							msgBox.textHeader = Texts.Soap.DownloadCorrupted;
 							msgBox.text1 = Texts.Soap.DownloadCorruptedExplanation;
@@ -76,37 +77,37 @@ namespace Patch_Launcher.Util {
 				speedBytesAverage.Add(speedBytes);
 				speedBytes = speedBytesAverage.Skip(speedBytesAverage.Count - 10).Average();
 				var speed = (speedBytes >= Math.Pow(1024, 2)) ? String.Format("{0} MB/s", (speedBytes / 1024 / 1024).ToString("0.00")) : String.Format("{0} KB/s", (speedBytes / 1024).ToString("0.00"));
-				var text1 = String.Format("{0} / {1} MB", (args.BytesReceived / 1024d / 1024d).ToString("0.00"), fileSizeStr);
-				var text2 = "";
-				var secondsleft = (fileSize - args.BytesReceived) / speedBytes;
-				if (!Double.IsNaN(secondsleft) && !Double.IsInfinity(secondsleft)) {
-					var timeLeft = TimeSpan.FromSeconds(secondsleft);
+				var transferred = String.Format("{0} / {1} MB", (args.BytesReceived / 1024d / 1024d).ToString("0.00"), fileSizeStr);
+				var remaining = "";
+				var secondsLeft = (fileSize - args.BytesReceived) / speedBytes;
+				if (!Double.IsNaN(secondsLeft) && !Double.IsInfinity(secondsLeft)) {
+					var timeLeft = TimeSpan.FromSeconds(secondsLeft);
 					if (percentage < 100) {
-						if (timeLeft.Hours > 1) text2 += String.Format("{0} {1}, ", timeLeft.Hours.ToString("00"), Texts.Soap.Hours);
-						else if (timeLeft.Hours == 1) text2 += String.Format("{0} {1}, ", timeLeft.Hours.ToString("00"), Texts.Soap.Hour);
-						if (timeLeft.Minutes > 1) text2 += String.Format("{0} {1}", timeLeft.Minutes.ToString("00"), Texts.Soap.Minutes);
-						else if (timeLeft.Minutes == 1) text2 += String.Format("{0} {1}", timeLeft.Minutes.ToString("00"), Texts.Soap.Minute);
+						if (timeLeft.Hours > 1) remaining += String.Format("{0} {1}, ", timeLeft.Hours.ToString("00"), Texts.Soap.Hours);
+						else if (timeLeft.Hours == 1) remaining += String.Format("{0} {1}, ", timeLeft.Hours.ToString("00"), Texts.Soap.Hour);
+						if (timeLeft.Minutes > 1) remaining += String.Format("{0} {1}", timeLeft.Minutes.ToString("00"), Texts.Soap.Minutes);
+						else if (timeLeft.Minutes == 1) remaining += String.Format("{0} {1}", timeLeft.Minutes.ToString("00"), Texts.Soap.Minute);
 						if ((timeLeft.Seconds != 0 && timeLeft.Hours == 0) || timeLeft.Minutes == 0) {
 							if (timeLeft.Minutes > 0)
-								text2 = text2 + ", ";
+								remaining = remaining + ", ";
 							if (timeLeft.Seconds > 1)
-								text2 = text2 + String.Format("{0} {1}", timeLeft.Seconds.ToString("00"), Texts.Soap.Seconds);
+								remaining = remaining + String.Format("{0} {1}", timeLeft.Seconds.ToString("00"), Texts.Soap.Seconds);
 							else
-								text2 = text2 + String.Format("{0} {1}", timeLeft.Seconds.ToString("00"), Texts.Soap.Second);
+								remaining = remaining + String.Format("{0} {1}", timeLeft.Seconds.ToString("00"), Texts.Soap.Second);
 						}
 					} else {
-						text2 = Texts.Soap.Finished;
+						remaining = Texts.Soap.Finished;
 						stopWatch.Stop();
 						timer.Stop();
 					}
 				} else {
-					text2 = String.Format("{0}..", Texts.Soap.Estimating);
+					remaining = String.Format("{0}..", Texts.Soap.Estimating);
 				}
-				progress(percentage, speed, text1, text2);
+				progress(percentage, speed, transferred, remaining);
 			};
 			stopWatch.Start();
 			timer.Start();
-			webClient.UploadStringAsync(_webServiceUri, "POST", text);
+			webClient.UploadStringAsync(_webServiceUri, "POST", envelope);
 		}
 	}
 }
