@@ -180,7 +180,7 @@ namespace Patch_Launcher {
 
         this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, (Action)(() => {
           this.MainInfo.Text = Texts.Main.OutdatedVersion;
-          this.MainInfo.MouseDown += (s, e) => this.showUpdateOfferWindow();
+          this.MainInfo.MouseDown += (s, e) => this.ShowUpdateOfferWindow();
           this._secondButtonClick = () => this.DownloadUpdate(webService);
           this.MainInfo.Cursor = Cursors.Hand;
         }));
@@ -188,7 +188,7 @@ namespace Patch_Launcher {
         var fileSize = Double.Parse(webService.Response.FileSize);
         fileSize = fileSize * 4 / 3 / 1024 / 1024;
         this.Dispatcher.BeginInvoke((Action)(() => {
-          this.showUpdateOfferWindow();
+          this.ShowUpdateOfferWindow();
           this.UpdateWarningCurrentVersion.Text = String.Format(Texts.Update.YourCurrentVersion, Patch.Version);
           this.UpdateWarningChannel.Text = _releaseType;
           this.UpdateWarningDate.Text = webService.Response.Date;
@@ -365,7 +365,7 @@ namespace Patch_Launcher {
       return Path.GetFullPath(path).StartsWith(root, StringComparison.OrdinalIgnoreCase);
     }
 
-    private void showUpdateOfferWindow() {
+    private void ShowUpdateOfferWindow() {
       this.ShowGrid(this.UpdateWarningGrid);
       this.FirstButton.Content = Texts.Global.Back;
       this.SecondButton.Content = Texts.Global.Install;
