@@ -713,13 +713,13 @@ namespace Patch_Launcher {
       // Reads/writes to profile file.
       switch(type) {
         case OptionsType.Profile: {
-          var savegameFile = Path.Combine(Game.Paths[1], @"Users3\NewProfile3.xml");
+          var profileFile = Path.Combine(Game.Paths[1], @"Users3\NewProfile3.xml");
           const string settingsName = "MultiplayerGameSettings";
           const string nodeName = "gamerecordgame";
 
           XDocument xml;
           try {
-            xml = XDocument.Load(savegameFile);
+            xml = XDocument.Load(profileFile);
           } catch { break; }
 
           var node = xml.Descendants("GameSettings").FirstOrDefault(element => (String) element.Attribute("Name") == settingsName)?.Descendants("Setting").FirstOrDefault(element => (String) element.Attribute("Name") == nodeName);
@@ -734,7 +734,7 @@ namespace Patch_Launcher {
               if(node == null)
                 break;
               node.Value = this.OptionsRecord.IsChecked.ToString();
-              xml.Save(savegameFile);
+              xml.Save(profileFile);
               break;
             }
           }
@@ -745,44 +745,44 @@ namespace Patch_Launcher {
         //   noIntroCinematics
         //   showFPS
         case OptionsType.Cfg: {
-          var favoritesFile1 = Path.Combine(Game.Paths[1], @"Startup\user.cfg");
-          List<String> favoritesConfig;
+          var configFile = Path.Combine(Game.Paths[1], @"Startup\user.cfg");
+          List<String> configLines;
 
           try {
-            if(!File.Exists(favoritesFile1)) {
-              var favoritesPath = Path.Combine(Game.Paths[0], @"Startup\");
-              favoritesFile1 = Path.Combine(favoritesPath, "user.cfg");
-              if(!Directory.Exists(favoritesPath))
-                Directory.CreateDirectory(favoritesPath);
+            if(!File.Exists(configFile)) {
+              var startupPath = Path.Combine(Game.Paths[0], @"Startup\");
+              configFile = Path.Combine(startupPath, "user.cfg");
+              if(!Directory.Exists(startupPath))
+                Directory.CreateDirectory(startupPath);
             }
 
-            favoritesConfig = File.Exists(favoritesFile1)
-              ? File.ReadAllLines(favoritesFile1).ToList()
+            configLines = File.Exists(configFile)
+              ? File.ReadAllLines(configFile).ToList()
               : new List<String>();
           } catch { break; }
 
           switch(action) {
             case OptionsAction.Load: {
-              this.OptionsCinematic.IsChecked = favoritesConfig.Contains("noIntroCinematics");
-              this.OptionsFps.IsChecked       = favoritesConfig.Contains("showFPS");
+              this.OptionsCinematic.IsChecked = configLines.Contains("noIntroCinematics");
+              this.OptionsFps.IsChecked       = configLines.Contains("showFPS");
               break;
             }
 
             case OptionsAction.Save: {
               if(this.OptionsCinematic.IsChecked == true) {
-                if(!favoritesConfig.Contains("noIntroCinematics"))
-                  favoritesConfig.Add("noIntroCinematics");
+                if(!configLines.Contains("noIntroCinematics"))
+                  configLines.Add("noIntroCinematics");
               } else {
-                favoritesConfig.RemoveAll(line => line.Contains("noIntroCinematics"));
+                configLines.RemoveAll(line => line.Contains("noIntroCinematics"));
               }
               if(this.OptionsFps.IsChecked == true) {
-                if(!favoritesConfig.Contains("showFPS"))
-                  favoritesConfig.Add("showFPS");
+                if(!configLines.Contains("showFPS"))
+                  configLines.Add("showFPS");
               } else {
-                favoritesConfig.RemoveAll(line => line.Contains("showFPS"));
+                configLines.RemoveAll(line => line.Contains("showFPS"));
               }
 
-              try { File.WriteAllLines(favoritesFile1, favoritesConfig); } catch { }
+              try { File.WriteAllLines(configFile, configLines); } catch { }
               break;
             }
           }
@@ -790,37 +790,37 @@ namespace Patch_Launcher {
         }
 
         case OptionsType.Con: {
-          var favoritesFile1 = Path.Combine(Game.Paths[1], @"Startup\user.con");
-          List<String> favoritesConfig;
+          var configFile = Path.Combine(Game.Paths[1], @"Startup\user.con");
+          List<String> configLines;
 
           try {
-            if(!File.Exists(favoritesFile1)) {
-              var favoritesPath = Path.Combine(Game.Paths[0], @"Startup\");
-              favoritesFile1 = Path.Combine(favoritesPath, "user.con");
-              if(!Directory.Exists(favoritesPath))
-                Directory.CreateDirectory(favoritesPath);
+            if(!File.Exists(configFile)) {
+              var startupPath = Path.Combine(Game.Paths[0], @"Startup\");
+              configFile = Path.Combine(startupPath, "user.con");
+              if(!Directory.Exists(startupPath))
+                Directory.CreateDirectory(startupPath);
             }
 
-            favoritesConfig = File.Exists(favoritesFile1)
-              ? File.ReadAllLines(favoritesFile1).ToList()
+            configLines = File.Exists(configFile)
+              ? File.ReadAllLines(configFile).ToList()
               : new List<String>();
           } catch { break; }
 
           switch(action) {
             case OptionsAction.Load: {
-              this.OptionsRotator.IsChecked = favoritesConfig.Any(line => line.Contains("uiWheelRotatePlacedUnit"));
+              this.OptionsRotator.IsChecked = configLines.Any(line => line.Contains("uiWheelRotatePlacedUnit"));
               break;
             }
 
             case OptionsAction.Save: {
               if(this.OptionsRotator.IsChecked == true) {
-                if(!favoritesConfig.Any(line => line.Contains("uiWheelRotatePlacedUnit")))
-                  favoritesConfig.Add("map(\"mousez\", \"building\", \"uiWheelRotatePlacedUnit\")");
+                if(!configLines.Any(line => line.Contains("uiWheelRotatePlacedUnit")))
+                  configLines.Add("map(\"mousez\", \"building\", \"uiWheelRotatePlacedUnit\")");
               } else {
-                favoritesConfig.RemoveAll(line => line.Contains("uiWheelRotatePlacedUnit"));
+                configLines.RemoveAll(line => line.Contains("uiWheelRotatePlacedUnit"));
               }
 
-              try { File.WriteAllLines(favoritesFile1, favoritesConfig); } catch { }
+              try { File.WriteAllLines(configFile, configLines); } catch { }
               break;
             }
           }
@@ -841,8 +841,8 @@ namespace Patch_Launcher {
               }
               try {
                 using(var filestream = File.OpenRead(file)) {
-                  var readed = filestream.ReadByte();
-                  this.OptionsHook.IsChecked = readed < 0 ? true : (readed & (0x01)) == 0x01;
+                  var firstByte = filestream.ReadByte();
+                  this.OptionsHook.IsChecked = firstByte < 0 || (firstByte & OPTION_HOOK) == OPTION_HOOK;
                 }
               } catch { }
               break;
@@ -851,7 +851,7 @@ namespace Patch_Launcher {
             case OptionsAction.Save: {
               try {
                 using(var filestream = File.OpenWrite(file))
-                  filestream.WriteByte((Byte)((Boolean)this.OptionsHook.IsChecked ? OPTION_HOOK : OPTION_NONE));
+                  filestream.WriteByte((Boolean)this.OptionsHook.IsChecked ? OPTION_HOOK : OPTION_NONE);
               } catch { }
               break;
             }
