@@ -863,19 +863,19 @@ namespace Patch_Launcher {
 
     private void ShowSuspiciousBehavior(String[] arguments) {
       var errorData = new String[5];
-      String[] newData;
+      String[] logLines;
       try {
-        newData = File.ReadLines($"BRAMEMEX Patch Log/{arguments[2]}").ToArray();
+        logLines = File.ReadLines($"BRAMEMEX Patch Log/{arguments[2]}").ToArray();
       } catch {
-        newData = new String[]{"Unknown, Unknown", "Unknown", "Unknown"};
+        logLines = new String[]{"Unknown, Unknown", "Unknown", "Unknown"};
       }
-      var newLogLine0 = newData[0].Split(new String[] {", "}, StringSplitOptions.None);
-      var newDetails = String.Join("\n", newData.Skip(2));
-      errorData[0] = newLogLine0[0];
-      errorData[1] = newLogLine0[1];
-      errorData[2] = newData[0];
-      errorData[3] = newDetails;
-      errorData[4] = newData[1];
+      var flagParts = logLines[0].Split(new String[] {", "}, StringSplitOptions.None);
+      var details = String.Join("\n", logLines.Skip(2));
+      errorData[0] = flagParts[0];
+      errorData[1] = flagParts[1];
+      errorData[2] = logLines[0];
+      errorData[3] = details;
+      errorData[4] = logLines[1];
       int type = 0;
       string message1 = "";
       string message2 = "";
