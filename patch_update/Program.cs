@@ -63,8 +63,8 @@ namespace patch_update
                 
                 // Each argument is quoted, doubling the backslashes before a quote or the end, so that
                 // an argument containing a space arrives whole.
-                string[] commands = Environment.GetCommandLineArgs().Skip(1)
-                    .Select(command => "\"" + Regex.Replace(Regex.Replace(command, @"(\\*)""", "$1$1\\\""), @"(\\+)$", "$1$1") + "\"").ToArray();
+                string[] arguments = Environment.GetCommandLineArgs().Skip(1)
+                    .Select(argument => "\"" + Regex.Replace(Regex.Replace(argument, @"(\\*)""", "$1$1\\\""), @"(\\+)$", "$1$1") + "\"").ToArray();
                 Process newProcess = new Process
                 {
                     StartInfo =
@@ -72,7 +72,7 @@ namespace patch_update
                         UseShellExecute = false,
                         FileName = _launcherPath,
                         Verb = "runas",
-                        Arguments = string.Join(" ", commands)
+                        Arguments = string.Join(" ", arguments)
                     }
                 };
                 
